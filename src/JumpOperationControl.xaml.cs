@@ -153,7 +153,8 @@ namespace CYTELOR.Plugins.Jump
                             // without copying, so GDI+ draws straight into the WPF pixels.
                             // Format32bppArgb has the same in-memory byte order as Bgra32, so
                             // colours come out unchanged.
-                            var gd = System.Drawing.Graphics.FromImage(new System.Drawing.Bitmap(bitmapWidth, bitmapHeight, backBufferStride, System.Drawing.Imaging.PixelFormat.Format32bppArgb, backBuffer));
+                            var bitmap = new System.Drawing.Bitmap(bitmapWidth, bitmapHeight, backBufferStride, System.Drawing.Imaging.PixelFormat.Format32bppArgb, backBuffer);
+                            var gd = System.Drawing.Graphics.FromImage(bitmap);
 
                             System.Drawing.SolidBrush redBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
                             System.Drawing.Font fontCountDown = new System.Drawing.Font("Microsoft YaHei UI", 30, System.Drawing.FontStyle.Bold);
@@ -175,7 +176,7 @@ namespace CYTELOR.Plugins.Jump
                                 }
                                 else
                                 {
-                                    gd.DrawEllipse(new System.Drawing.Pen(redBrush, 5), l, t, d, d);
+                                    using (var pen = new System.Drawing.Pen(redBrush, 5)) { gd.DrawEllipse(pen, l, t, d, d); }
 
                                     var str_num = item.Alive.ToString();
                                     // Offsets of r/1.6 and r/2 from the top-left of the bounding
@@ -184,6 +185,12 @@ namespace CYTELOR.Plugins.Jump
                                     gd.DrawString(str_num, fontCountDown, textBrush, l + r / 1.6f, t + r / 2f);
                                 }
                             }
+
+                            gd.Dispose();
+                            bitmap.Dispose();
+                            redBrush.Dispose();
+                            fontCountDown.Dispose();
+                            textBrush.Dispose();
                         }
                     }
                     catch
@@ -202,6 +209,11 @@ namespace CYTELOR.Plugins.Jump
 
         private void HideScore()
         {
+            // A hide still pending from an earlier score must not hide a later test's screen.
+            var displayScoreTimer = _displayScoreTimer;
+            if (displayScoreTimer != null) { displayScoreTimer.Dispose(); }
+            _displayScoreTimer = null;
+
             this.Dispatcher.Invoke(() =>
             {
                 this.Width = 140;
@@ -265,7 +277,7 @@ namespace CYTELOR.Plugins.Jump
                     // The timer clears its own field before hiding the panel.
                     _displayScoreTimer = null;
                     HideScore();
-                }), null, 15 * 1000, 60 * 1000);
+                }), null, 15 * 1000, Timeout.Infinite);
             });
         }
 
@@ -632,7 +644,7 @@ namespace CYTELOR.Plugins.Jump
                         jointDataHandler(jointDatas);
                     }
                 }
-            }), null, duration * 1000, (duration * 10) * 1000);
+            }), null, duration * 1000, Timeout.Infinite);
         }
 
 
@@ -669,7 +681,7 @@ namespace CYTELOR.Plugins.Jump
                 _jump_V1_Plugin.StopAndReadTouchData(out touchTargets);
 
                 if (touchDataHandler != null) { touchDataHandler(touchTargets); }
-            }), null, duration * 1000, (duration * 10) * 1000);
+            }), null, duration * 1000, Timeout.Infinite);
         }
 
         #endregion

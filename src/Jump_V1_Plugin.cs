@@ -320,9 +320,10 @@ namespace CYTELOR.Plugins.Jump
             {
                 if (_inCapturing)
                 {
-                    if (_receivedFrames != null)
+                    var receivedFrames = _receivedFrames;
+                    if (receivedFrames != null)
                     {
-                        _receivedFrames.Enqueue(bodyFrameDescription);
+                        receivedFrames.Enqueue(bodyFrameDescription);
                     }
                 }
 
