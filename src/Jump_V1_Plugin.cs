@@ -47,20 +47,14 @@ namespace CYTELOR.Plugins.Jump
             // The parameter must be an object array of exactly five items, in the order grid,
             // logger, settings, base window, workspace runtime; any other shape is ignored and
             // nothing is registered. The base window also serves as the body device subject.
-            if (taskParam != null && taskParam is object[] && ((object[])taskParam) .Length == 5)
+            if (taskParam is object[] taskParams && taskParams.Length == 5)
             {
-                var grid = ((object[])taskParam)[0];
-                var logger = ((object[])taskParam)[1];
-                var appSetting = ((object[])taskParam)[2];
-                var baseWindow = ((object[])taskParam)[3];
-                var workspaceRuntime = ((object[])taskParam)[4];
-
-                _grid = (Grid)grid;
-                _logger = (ILogger)logger;
-                _appSetting = (NTAppSetting)appSetting;
-                _baseWindow = (IBaseWindow)baseWindow;
-                _bodyDeviceSubject = (IBodyDeviceSubject)baseWindow;
-                _workspaceRuntime = (IWorkspaceRuntime)workspaceRuntime;
+                _grid = (Grid)taskParams[0];
+                _logger = (ILogger)taskParams[1];
+                _appSetting = (NTAppSetting)taskParams[2];
+                _baseWindow = (IBaseWindow)taskParams[3];
+                _bodyDeviceSubject = (IBodyDeviceSubject)taskParams[3];
+                _workspaceRuntime = (IWorkspaceRuntime)taskParams[4];
 
                  AddJumpGraph(_grid);
 
@@ -335,11 +329,9 @@ namespace CYTELOR.Plugins.Jump
 
                         if (bodyFrameDescription != null && bodyFrameDescription.BodyJointPostionsList != null)
                         {
-                            FrameJointPositions frameJointPositions = null;
-
                             // Only the first tracked body is tested for hits; other bodies in the
                             // frame are ignored.
-                            frameJointPositions = bodyFrameDescription.BodyJointPostionsList.FirstOrDefault().Value;
+                            FrameJointPositions frameJointPositions = bodyFrameDescription.BodyJointPostionsList.FirstOrDefault().Value;
 
                             if (frameJointPositions != null)
                             {
@@ -368,16 +360,16 @@ namespace CYTELOR.Plugins.Jump
                                             // Target positions are relative to the drawn area, so
                                             // the offset moves them into color space coordinates
                                             // before testing.
-                                            var xoffset = target.X + _offset_X;
-                                            var yoffset = target.Y + _offset_Y;
+                                            var targetX = target.X + _offset_X;
+                                            var targetY = target.Y + _offset_Y;
 
                                             foreach (var p in points)
                                             {
                                                 // The hit test is a square of side twice the radius
                                                 // around the centre, not a circle, and the edges
                                                 // count as hits.
-                                                var hit_X = p.X >= (xoffset - target.Radius) && p.X <= (xoffset + target.Radius);
-                                                var hit_Y = p.Y >= (yoffset - target.Radius) && p.Y <= (yoffset + target.Radius);
+                                                var hit_X = p.X >= (targetX - target.Radius) && p.X <= (targetX + target.Radius);
+                                                var hit_Y = p.Y >= (targetY - target.Radius) && p.Y <= (targetY + target.Radius);
 
                                                 if (hit_X && hit_Y)
                                                 {
