@@ -84,11 +84,11 @@ namespace CYTELOR.Plugins.Jump
                 var point = new Point(0, 0);
                 // canvasImage's origin is converted into MainGrid coordinates so that imgTarget
                 // lies exactly over the camera image.
-                var eventInfoGridPositionPoint = _canvasImage.TranslatePoint(point, _grid);
+                var canvasImagePosition = _canvasImage.TranslatePoint(point, _grid);
                 // canvasTouch sits inside grdContainer's margin, so the margin is subtracted to
                 // turn grid coordinates into canvas coordinates.
-                Canvas.SetTop(imgTarget, eventInfoGridPositionPoint.Y - grdContainer.Margin.Top);
-                Canvas.SetLeft(imgTarget, eventInfoGridPositionPoint.X - grdContainer.Margin.Left);
+                Canvas.SetTop(imgTarget, canvasImagePosition.Y - grdContainer.Margin.Top);
+                Canvas.SetLeft(imgTarget, canvasImagePosition.X - grdContainer.Margin.Left);
 
                 _touchWriteableBitmap = new WriteableBitmap((int)imgTarget.Width, (int)imgTarget.Height, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null);
                 imgTarget.Source = _touchWriteableBitmap;
@@ -163,9 +163,9 @@ namespace CYTELOR.Plugins.Jump
                             foreach (var item in touchTargets)
                             {
                                 var r = (float)item.Radius;
-                                var d = (float)item.Radius * 2;
-                                var l = (float)item.X - (float)item.Radius;
-                                var t = (float)item.Y - (float)item.Radius;
+                                var d = r * 2;
+                                var l = (float)item.X - r;
+                                var t = (float)item.Y - r;
 
                                 if (item.IsTouched)
                                 {
@@ -192,10 +192,6 @@ namespace CYTELOR.Plugins.Jump
                             fontCountDown.Dispose();
                             textBrush.Dispose();
                         }
-                    }
-                    catch
-                    {
-                        throw;
                     }
                     finally
                     {
@@ -321,13 +317,13 @@ namespace CYTELOR.Plugins.Jump
                 {
                     var jumpHighFootInfos = new List<JumpHighFootInfo>();
 
-                    var hjLeftFootDatas = jointDatas[footLeft];
-                    var hjRightFootDatas = jointDatas[footRight];
+                    var leftFootDatas = jointDatas[footLeft];
+                    var rightFootDatas = jointDatas[footRight];
                     var config = JumpAlgoConfig.DefaultJumpAlgoConfig;
                     var jumpAlgo = new JumpAlgo(config);
                     // The algorithm fills the list passed by ref. Only a non-empty result produces
                     // a score.
-                    jumpAlgo.AnalyseJumpHighData(hjLeftFootDatas, hjRightFootDatas, ref jumpHighFootInfos);
+                    jumpAlgo.AnalyseJumpHighData(leftFootDatas, rightFootDatas, ref jumpHighFootInfos);
 
                     if (jumpHighFootInfos != null && jumpHighFootInfos.Count > 0)
                     {
@@ -389,11 +385,11 @@ namespace CYTELOR.Plugins.Jump
                 {
                     var jumpLongZInfos = new List<JumpLongZInfo>();
 
-                    var hjLeftFootDatas = jointDatas[footLeft];
-                    var hjRightFootDatas = jointDatas[footRight];
+                    var leftFootDatas = jointDatas[footLeft];
+                    var rightFootDatas = jointDatas[footRight];
                     var config = JumpAlgoConfig.DefaultJumpAlgoConfig;
                     var jumpAlgo = new JumpAlgo(config);
-                    jumpAlgo.AnalyseJumpLongData(hjLeftFootDatas, hjRightFootDatas, ref jumpLongZInfos);
+                    jumpAlgo.AnalyseJumpLongData(leftFootDatas, rightFootDatas, ref jumpLongZInfos);
 
                     if (jumpLongZInfos != null && jumpLongZInfos.Count > 0)
                     {
@@ -469,16 +465,16 @@ namespace CYTELOR.Plugins.Jump
 
                 if (touchTargets == null || touchTargets.Count <= 0)
                 {
-                    scoreInfos.Add(string.Format("未触摸到小球"));
+                    scoreInfos.Add("未触摸到小球");
 
                     // With no touched targets, the result shows 0 with a single explanatory line.
-                    DisplayScore(scoreType, string.Format("{0}", 0), scoreInfos);
+                    DisplayScore(scoreType, "0", scoreInfos);
                 }
                 else
                 {
                     // DateTime ticks are 100 ns, so 10000 ticks make 1 ms and a further /1000
                     // gives seconds. For example, 15,000,000 ticks give 1.5 s.
-                    var ds = touchTargets.Select(x => ((double)x.EndTicks - (double)x.StartTicks) / 10000d / 1000d);
+                    var ds = touchTargets.Select(x => (x.EndTicks - x.StartTicks) / 10000d / 1000d);
                     var ds_max = ds.Max();
                     var ds_min = ds.Min();
                     var ds_avg = ds.Average();
@@ -611,9 +607,8 @@ namespace CYTELOR.Plugins.Jump
                         var bodyFrameDescription = bodyFrameDescriptions[i];
                         if (bodyFrameDescription != null && bodyFrameDescription.BodyJointPostionsList != null)
                         {
-                            FrameJointPositions frameJointPosItems = null;
                             //获取一个体
-                            frameJointPosItems = bodyFrameDescription.BodyJointPostionsList.FirstOrDefault().Value;
+                            FrameJointPositions frameJointPosItems = bodyFrameDescription.BodyJointPostionsList.FirstOrDefault().Value;
                             if (frameJointPosItems != null)
                             {
                                 foreach (var j in frameJointPosItems.Keys)
@@ -627,9 +622,9 @@ namespace CYTELOR.Plugins.Jump
                                         float z = frameJointPosItems[j].Z;
                                         // Each sample is stamped with its frame time, so all
                                         // joints from one frame share the same timestamp.
-                                        DateTime l = bodyFrameDescription.FrameDateTime;
+                                        DateTime frameDateTime = bodyFrameDescription.FrameDateTime;
 
-                                        var jointRecordInfo = new JointRecordInfo(l, new double[] { x, y, z });
+                                        var jointRecordInfo = new JointRecordInfo(frameDateTime, new double[] { x, y, z });
                                         jointDatas[j.Name].Add(jointRecordInfo);
                                     }
                                 }
@@ -668,7 +663,7 @@ namespace CYTELOR.Plugins.Jump
 
             // The offset is the negated position of imgSkeleton inside canvasImage. It shifts
             // touch coordinates so that they line up with the skeleton image.
-            _jump_V1_Plugin.StartTouch(w, h, 0 - p1.X, 0 - p1.Y, radius, aliveCount, aliveTimes, jointNames);
+            _jump_V1_Plugin.StartTouch(w, h, -p1.X, -p1.Y, radius, aliveCount, aliveTimes, jointNames);
 
             //开启定时停止
             _durationTimer = new Timer(new TimerCallback((object state) =>
